@@ -1388,7 +1388,7 @@ namespace CaoSQLExternalTriggerDispatcher
         protected List<string> FormatForAll(object data, string format)
         {
             List<string> colFormatted = new List<string>();
-            List<object> secJuice = CommonUtils.ObjectToObjectList(data);
+            List<object> secJuice = Utility.ObjectToObjectList(data);
             if (!CommonUtils.IsListNullOrEmpty(secJuice))
             {
                 foreach (object col in secJuice)

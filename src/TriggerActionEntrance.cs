@@ -209,7 +209,7 @@ namespace CaoSQLExternalTriggerDispatcher
                 trigger.ActionDescription = pluginData.Description;
                 trigger.TempDir = GlobalData.PluginTempDir;
 
-                if (trigger.TemporaryDataType != TemporaryDataType.NONE)
+                if (trigger.TemporaryDataType != TriggerActionBase.TemporaryDataTypeEnum.NONE)
                 {
                     // Temporary data is keyed by trigger ID, so it must be set before
                     // ReadTemoraryData.
