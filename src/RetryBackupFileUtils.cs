@@ -310,6 +310,8 @@ namespace CaoSQLExternalTriggerDispatcher {
 
       if (!fileList.IsListNullOrEmpty()) {
         // ロックを解除する
+        // A stop cancels the source for good, so a later start needs a new one.
+        if (m_unlockAllCancelSource.IsCancellationRequested) m_unlockAllCancelSource = new CancellationTokenSource();
         var token = m_unlockAllCancelSource.Token;
         m_unlockAllTask =
           Task.Factory.

@@ -428,6 +428,7 @@ namespace CaoSQLExternalTriggerDispatcher
             try
             {
                 trigger.Stop();
+                trigger.WriteTemporaryData();
             }
             catch (Exception ex)
             {

@@ -1,0 +1,51 @@
+using System.Collections.Concurrent;
+using CaoSQLExternalTriggerDispatcher;
+
+namespace Tests
+{
+    /// <summary>
+    /// Trigger actions of the tests: the build copies Tests.dll to TriggerActions/Action.Tests, so
+    /// the plug-in loads them as it loads any action DLL. The trigger settings "Throw" and
+    /// "AutoRelease" steer them.
+    /// </summary>
+    public class RecordingAction : TriggerActionBase
+    {
+        public static readonly ConcurrentQueue<string> Calls = new ConcurrentQueue<string>();
+        public static readonly ConcurrentQueue<RecordingAction> Instances = new ConcurrentQueue<RecordingAction>();
+
+        protected internal override string[] AltNames => new[] { "Recording.Alt" };
+
+        private void Record(string step)
+        {
+            Calls.Enqueue(GetType().Name + "." + step + ":" + TriggerId);
+            if (TriggerConfig?["Throw"] == step)
+            {
+                throw new System.InvalidOperationException(step + " failed");
+            }
+        }
+
+        protected internal override void PreAction() => Record("PreAction");
+
+        protected internal override void Start()
+        {
+            Instances.Enqueue(this);
+            AutoRelease = TriggerConfig["AutoRelease"] != "0";
+            Record("Start");
+        }
+
+        protected internal override void Stop() => Record("Stop");
+
+        public void ReleaseNow() => Release();
+    }
+
+    public class OtherAction : RecordingAction
+    {
+    }
+
+    public class TempCleaner : ICleanPluginTemp
+    {
+        public static int Runs;
+
+        public void CleanPluginTemp(PluginTempCleanupParameter parameter) => Runs++;
+    }
+}
