@@ -53,7 +53,9 @@ namespace Tests
         public static bool WaitFor(Func<bool> condition, int milliseconds = 15000)
         {
             var end = DateTime.Now.AddMilliseconds(milliseconds);
-            while (!condition())
+            // A condition that reads a list the workers are still filling may throw: try again.
+            Func<bool> safe = () => { try { return condition(); } catch (InvalidOperationException) { return false; } };
+            while (!safe())
             {
                 if (DateTime.Now > end) return false;
                 Thread.Sleep(20);

@@ -49,3 +49,28 @@ namespace Tests
         public void CleanPluginTemp(PluginTempCleanupParameter parameter) => Runs++;
     }
 }
+
+namespace Tests
+{
+    using System;
+    using System.Collections.Generic;
+
+    /// <summary>
+    /// Runs the test's Body as its Start, and opens the protected action API to it.
+    /// </summary>
+    public class ApiAction : TriggerActionBase
+    {
+        public static Action<ApiAction> Body;
+        public static TemporaryDataTypeEnum Type = TemporaryDataTypeEnum.NONE;
+
+        protected internal override TemporaryDataTypeEnum TemporaryDataType => Type;
+        protected internal override string ProjectDataKey => "SampleAction";
+        protected internal override void Start() => Body(this);
+
+        public object Temporary { get => TemporaryData; set => TemporaryData = value; }
+        public GetValueResult Get(GetValueRequest request) => GetORiNData(request);
+        public List<PutValueResult> Put(params PutValueRequest[] requests) => PutORiNData(requests);
+        public List<string> Format(object data, string format) => FormatForAll(data, format);
+        public string Setting(string type, string name, string key) => GetCommonSetting(type, name, key);
+    }
+}

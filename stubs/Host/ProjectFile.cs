@@ -64,7 +64,7 @@ namespace Host
             }
             foreach (var setting in root.Elements("Setting"))
             {
-                access.CommonSettings[setting.Attribute("Type") + "/" + setting.Attribute("Name") + "/" + setting.Attribute("Key")] = setting.Value;
+                access.CommonSettings[(string)setting.Attribute("Type") + "/" + (string)setting.Attribute("Name") + "/" + (string)setting.Attribute("Key")] = setting.Value;
             }
             project.InitInfo = new PluginInitInfo
             {
