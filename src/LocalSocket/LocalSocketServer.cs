@@ -291,6 +291,11 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
         {
             lock (this) {
                 _running = true;
+                // Bound here rather than on the listen thread, so a Stop that comes at once still
+                // finds the listener to close.
+                // Binds to loopback only, so only processes on this machine can connect.
+                _listener = new TcpListener(IPAddress.Loopback, GetServerPort());
+                _listener.Start();
                 _listenThread = new Thread(ListenProc);
                 _listenThread.Start();
             }
@@ -371,9 +376,6 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
         private void ListenProc()
         {
             try {
-                // Binds to loopback only, so only processes on this machine can connect.
-                _listener = new TcpListener(IPAddress.Loopback, GetServerPort());
-                _listener.Start();
                 while (_running) {
                     var client = _listener.AcceptTcpClient();
                     var exec = new ServerSideExecutror(client, _access, this);
