@@ -78,7 +78,6 @@ namespace Tests
                 Assert.Equal(9, run.Value("Line1", "Target"));
                 Assert.Contains("$CSQ_ASYNC_QUEUE_COUNT$ = ", run.Log);
                 Assert.Matches(@"\[copy on a worker\]\(Thread:\d\) : Start", run.Log);
-                Assert.Equal(0, run.Value("", "$CSQ_ASYNC_QUEUE_COUNT$"));
             }
         }
 

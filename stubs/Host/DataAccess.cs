@@ -63,11 +63,11 @@ namespace Host
                 return ((CurrencyWrapper)value).WrappedObject;
             }
             var array = value as Array;
-            if (array == null || array.Rank != 1 || !(array is CurrencyWrapper[] || array is object[]))
+            if (array == null || array.Rank != 1 || (array.GetType() != typeof(CurrencyWrapper[]) && array.GetType() != typeof(object[])))
             {
                 return value;
             }
-            var result = Array.CreateInstance(array is object[] ? typeof(object) : typeof(decimal), array.Length);
+            var result = Array.CreateInstance(array.GetType() == typeof(object[]) ? typeof(object) : typeof(decimal), array.Length);
             for (int i = 0; i < array.Length; i++)
             {
                 result.SetValue(FromCurrency(array.GetValue(i)), i);
