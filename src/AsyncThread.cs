@@ -103,12 +103,16 @@ namespace CaoSQLExternalTriggerDispatcher
                 m_performanceLogDict.TryAdd(triggerId, list);
             }
             // At most 100 records per trigger ID; later runs are not recorded until
-            // ClearPerformanceLogDict is called.
-            if (list.Count < 100)
+            // ClearPerformanceLogDict is called. Workers of the same trigger add at once, so the
+            // list is locked.
+            lock (list)
             {
-                var model = new AsyncTriggerPerformanceInfo { ExecuteSequenceNo = seqNo };
-                list.Add(model);
-                return model;
+                if (list.Count < 100)
+                {
+                    var model = new AsyncTriggerPerformanceInfo { ExecuteSequenceNo = seqNo };
+                    list.Add(model);
+                    return model;
+                }
             }
             return null;
         }
