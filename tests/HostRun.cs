@@ -54,7 +54,7 @@ namespace Tests
         {
             var end = DateTime.Now.AddMilliseconds(milliseconds);
             // A condition that reads a list the workers are still filling may throw: try again.
-            Func<bool> safe = () => { try { return condition(); } catch (InvalidOperationException) { return false; } };
+            Func<bool> safe = () => { try { return condition(); } catch (Exception) { return false; } };
             while (!safe())
             {
                 if (DateTime.Now > end) return false;
