@@ -94,14 +94,7 @@ namespace CaoSQLExternalTriggerDispatcher
             {
                 return null;
             }
-            List<AsyncTriggerPerformanceInfo> list;
-            if (!m_performanceLogDict.TryGetValue(triggerId, out list))
-            {
-                // TryAdd can lose a race; the losing thread then fills a list that is not stored,
-                // and its records are dropped.
-                list = new List<AsyncTriggerPerformanceInfo>();
-                m_performanceLogDict.TryAdd(triggerId, list);
-            }
+            var list = m_performanceLogDict.GetOrAdd(triggerId, id => new List<AsyncTriggerPerformanceInfo>());
             // At most 100 records per trigger ID; later runs are not recorded until
             // ClearPerformanceLogDict is called. Workers of the same trigger add at once, so the
             // list is locked.
