@@ -9,4 +9,4 @@ su postgres -c "psql -tAc \"select 1 from pg_roles where rolname='backend'\"" | 
   su postgres -c "psql -qc \"create role backend login password 'backend'\""
 su postgres -c "psql -tAc \"select 1 from pg_database where datname='backend'\"" | grep -q 1 ||
   su postgres -c "createdb -O backend backend"
-PGPASSWORD=backend psql -q -h localhost -U backend -d backend -f "$(dirname "$0")/../example/schema.sql"
+PGPASSWORD=backend PGOPTIONS="--client-min-messages=warning" psql -q -h localhost -U backend -d backend -f "$(dirname "$0")/../example/schema.sql"
