@@ -41,11 +41,6 @@ namespace ORiN2.ManagedCAO
     {
         internal List<CCaoWorkspace> List = new List<CCaoWorkspace>();
 
-        public int Count
-        {
-            get { return List.Count; }
-        }
-
         /// <summary>
         /// Removes the workspace with the name; false when there is none.
         /// </summary>

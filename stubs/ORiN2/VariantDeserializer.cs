@@ -15,7 +15,7 @@ namespace ORiN2.CAO.Provider.Utility
     {
         public static void Serialize(Stream stream, object value)
         {
-            new VariantWriter(stream, false).Write(value);
+            VariantWriter.Serialize(stream, value, false);
         }
 
         public static object Deserialize(Stream stream)
@@ -31,7 +31,7 @@ namespace ORiN2.CAO.Provider.Utility
     {
         public static void Serialize(Stream stream, object value)
         {
-            new VariantWriter(stream, true).Write(value);
+            VariantWriter.Serialize(stream, value, true);
         }
 
         public static object Deserialize(Stream stream)
@@ -76,10 +76,21 @@ namespace ORiN2.CAO.Provider.Utility
         private readonly BinaryWriter _writer;
         private readonly bool _multiRank;
 
-        public VariantWriter(Stream stream, bool multiRank)
+        private VariantWriter(Stream stream, bool multiRank)
         {
             _writer = new BinaryWriter(stream, Encoding.UTF8, true);
             _multiRank = multiRank;
+        }
+
+        /// <summary>
+        /// Encodes the value in memory and writes it to the stream at once: one write on a
+        /// socket, and nothing written when the value cannot be encoded.
+        /// </summary>
+        public static void Serialize(Stream stream, object value, bool multiRank)
+        {
+            var buffer = new MemoryStream();
+            new VariantWriter(buffer, multiRank).Write(value);
+            buffer.WriteTo(stream);
         }
 
         public void Write(object value)
@@ -113,7 +124,6 @@ namespace ORiN2.CAO.Provider.Utility
                 _writer.Write(tag);
                 WriteScalar(tag, value);
             }
-            _writer.Flush();
         }
 
         private void WriteArray(Array array)
