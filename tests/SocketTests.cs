@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Threading;
+using System.Threading.Tasks;
 using CaoSQLExternalTriggerDispatcher;
 using CaoSQLExternalTriggerDispatcher.LocalSocket;
 using CaoSQLExternalTriggerDispatcher.LocalSocket.Models;
@@ -217,6 +218,27 @@ namespace Tests
         }
 
         [Fact]
+        public void StopEndsAConnectionThatStoppedReadingEvents()
+        {
+            var run = new HostRun();
+            using (var deaf = new TcpClient())
+            {
+                deaf.ReceiveBufferSize = 4096;
+                deaf.Connect("127.0.0.1", 5191);
+                new RegistEventRequestModel().SendModel(deaf.GetStream());
+                Assert.IsType<AckModel>(BaseModel.ReceiveModel(deaf.GetStream()));
+                var text = new string('x', 50000);
+                for (int i = 0; i < 400; i++)
+                {
+                    run.Dispatcher.SendMessage(new CaoSQLMessageEventModel("Line1", DateTime.Now, text, "", i, 1, "Host", "v"));
+                }
+                // The event sender fills the socket and blocks in a write.
+                Thread.Sleep(1000);
+                Assert.True(Task.Run(() => run.Dispose()).Wait(10000), "Stop hung");
+            }
+        }
+
+        [Fact]
         public void ClientReportsClosedConnectionsAndReopens()
         {
             var closed = 0;
@@ -259,5 +281,6 @@ namespace Tests
                 listener.Stop();
             }
         }
+
     }
 }

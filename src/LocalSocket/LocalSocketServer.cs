@@ -97,6 +97,19 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
             /// </summary>
             public void Stop()
             {
+                if (_client != null) {
+                    try {
+                        // Closing the client also ends a blocking ReceiveModel in Run. Run then
+                        // leaves its loop through one of the exception paths. It comes before the
+                        // join below, so a sender blocked in a write to a client that stopped
+                        // reading fails and ends too.
+                        _client.Close();
+                    }
+                    catch (Exception e) {
+                        _access.WriteLog(LogLevel.Error, e.Message, System.Runtime.InteropServices.Marshal.GetHRForException(e));
+                    }
+                    _client = null;
+                }
                 lock (_evSenderSyncRoot) {
                     if (_evSender != null) {
                         try {
@@ -116,17 +129,6 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
                         }
                         _evSender = null;
                     }
-                }
-                if (_client != null) {
-                    try {
-                        // Closing the client also ends a blocking ReceiveModel in Run. Run then
-                        // leaves its loop through one of the exception paths.
-                        _client.Close();
-                    }
-                    catch (Exception e) {
-                        _access.WriteLog(LogLevel.Error, e.Message, System.Runtime.InteropServices.Marshal.GetHRForException(e));
-                    }
-                    _client = null;
                 }
             }
 
