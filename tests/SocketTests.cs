@@ -282,5 +282,47 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void DisconnectReturnsWhileRepliesKeepArriving()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 5191);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var stream = listener.AcceptTcpClient().GetStream();
+                        new Thread(() =>
+                        {
+                            try
+                            {
+                                while (true) new GetProjectNameResponseModel("Sample").SendModel(stream);
+                            }
+                            catch (Exception)
+                            {
+                            }
+                        }) { IsBackground = true }.Start();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                for (int i = 0; i < 100; i++)
+                {
+                    var client = new LocalSocketClient();
+                    Thread.Sleep(5);
+                    Assert.True(Task.Run(() => client.Disconnect()).Wait(5000), "Disconnect hung at " + i);
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }

@@ -667,6 +667,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
     {
       // _responseMap is locked before this, in the same order Send uses, so that no new request
       // can be registered while the connection is torn down.
+      Thread msgThread;
       lock (_responseMap)
       {
         lock (this)
@@ -691,9 +692,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
           _stream = null;
           _client = null;
 
-          if (_msgThread != null)
-            _msgThread.Join();
-
+          msgThread = _msgThread;
           _msgThread = null;
 
           //待機中のリクエストに通知を送る。
@@ -703,6 +702,9 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
           }
         }
       }
+      // Joined outside the locks: EventProc may be waiting for _responseMap to route a reply.
+      if (msgThread != null)
+        msgThread.Join();
       //もし、CaoSQLのイベント登録済みの場合は、無効にする
       lock (_eventLocker)
       {
