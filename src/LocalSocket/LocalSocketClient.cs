@@ -530,6 +530,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
     /// </summary>
     private void EventProc()
     {
+      var client = _client;
       try
       {
         while (true)
@@ -641,7 +642,9 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
       finally
       {
         //２重に実行するので注意
-        new Thread(this.Disconnect).Start();
+        // Only while the connection is still the one this loop read: after a Disconnect and Open
+        // it would close the new one.
+        new Thread(() => { if (_client == client) Disconnect(); }).Start();
       }
     }
     #endregion
