@@ -440,7 +440,16 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
       lock (_eventLocker)
       {
         _eventRef++;
-        RegisterEvent();
+        try
+        {
+          RegisterEvent();
+        }
+        catch
+        {
+          // No handler is attached when the register request fails, so the reference goes too.
+          _eventRef--;
+          throw;
+        }
       }
     }
     /// <summary>
@@ -473,7 +482,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
       add
       {
         // The reference is taken before the handler is attached. If the register request throws,
-        // the count has already been incremented but no handler is added.
+        // the reference is released again and no handler is added.
         AddEventRef();
         OnMessageImpl += value;
       }
