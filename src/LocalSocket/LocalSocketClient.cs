@@ -90,6 +90,8 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
           }
           catch(Exception)
           {
+            // A failed Connect leaves the new client's socket open until it is closed.
+            if (_client != null) _client.Close();
             _client = null;
             throw;  //再スロー
           }
