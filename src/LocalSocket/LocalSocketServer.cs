@@ -483,11 +483,15 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
             }
 
             /// <summary>
-            /// Only signals the loop to stop. The caller must join _runningThread.
+            /// Signals the loop to stop, waits for _runningThread to end and then releases the wait
+            /// handles.
             /// </summary>
             public void Dispose()
             {
                 _stopEvent.Set();
+                _runningThread.Join();
+                _queueEvent.Close();
+                _stopEvent.Close();
             }
         }
     }
