@@ -268,10 +268,11 @@ namespace CaoSQLExternalTriggerDispatcher
                 //
                 // データをバイナリから復元
                 //
+                FileStream stream = null;
                 try
                 {
                     // Backup file names are relative to the backup directory.
-                    using (FileStream stream = new FileStream(Path.Combine(RestoreManager._backupDir, fileName),
+                    using (stream = new FileStream(Path.Combine(RestoreManager._backupDir, fileName),
                                                                                      FileMode.Open))
                     {
                         // The file must hold exactly one serialized value per column, in column
@@ -323,8 +324,11 @@ namespace CaoSQLExternalTriggerDispatcher
                     RestoreManager.DeleteBackupFile(fileName);
                     throw;
                 }
-                catch
+                catch (Exception e)
                 {
+                    // A file that exists but cannot be opened (in use, no access) is kept for a
+                    // later try.
+                    if (stream == null && !(e is FileNotFoundException)) throw;
                     RestoreManager.DeleteBackupFile(fileName);
                     // Any other read or deserialize failure, including a missing file, is reported
                     // as a column mismatch.

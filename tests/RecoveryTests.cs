@@ -90,6 +90,24 @@ namespace Tests
         }
 
         [Fact]
+        public void BackupThatCannotBeOpenedYetIsKeptForALaterTry()
+        {
+            int id = Ids.Next(1000000, int.MaxValue - 1);
+            using (var run = new HostRun())
+            {
+                var file = WriteBackup(run, "ACT1_1.bak", id, "held", 2.0);
+                using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    StartRecovery(run);
+                    Assert.True(HostRun.WaitFor(() => run.Log.Contains("Failed:ACT1_1.bak")), run.Log);
+                    Assert.True(File.Exists(file));
+                }
+                Assert.True(HostRun.WaitFor(() => !File.Exists(file)), run.Log);
+                Assert.Equal(new object[] { "held", 2.0 }, Row(id));
+            }
+        }
+
+        [Fact]
         public void DisabledRecoveryStartsNothing()
         {
             using (var run = new HostRun())
