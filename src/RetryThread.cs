@@ -233,7 +233,12 @@ namespace CaoSQLExternalTriggerDispatcher
                         });
 
                     m_taskList.Clear();
-                    m_triggerQueue.Clear();
+                    // Queued keys were locked by the lookup, so they are released for a later start.
+                    Tuple<string, string> backupPair;
+                    while (m_triggerQueue.TryDequeue(out backupPair))
+                    {
+                        RetryBackupFileUtils.Unlock(backupPair.Item1, backupPair.Item2);
+                    }
                 }
                 catch (Exception ex)
                 {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using CaoSQLExternalTriggerDispatcher;
 using Xunit;
@@ -67,6 +68,27 @@ namespace Tests
                 Assert.True(HostRun.WaitFor(() => !Directory.Exists(backup)), run.Log);
                 Assert.Equal(5, run.Value("Line1", "Target"));
             }
+        }
+
+        [Fact]
+        public void StopReleasesTheBackupsStillQueued()
+        {
+            BlockingRetryAction.Gate.Reset();
+            BlockingRetryAction.Waiting = 0;
+            var run = new HostRun(RetrySettings("1"), dir =>
+            {
+                for (int i = 1; i <= 5; i++)
+                {
+                    var backup = Path.Combine(dir, "PluginTemp", "Retry", "SampleAction", i.ToString());
+                    Directory.CreateDirectory(backup);
+                    File.WriteAllLines(Path.Combine(backup, "PLUGIN"), new[] { @"Action.Tests\Tests.dll", "Tests.BlockingRetryAction" });
+                }
+            });
+            // The three workers wait in Retry, so two locked keys stay in the queue.
+            Assert.True(HostRun.WaitFor(() => BlockingRetryAction.Waiting == 3), run.Log);
+            Task.Delay(500).ContinueWith(t => BlockingRetryAction.Gate.Set());
+            run.Dispose();
+            Assert.Empty(Directory.GetFiles(RetryDir(run), "LOCK", SearchOption.AllDirectories));
         }
 
         [Fact]

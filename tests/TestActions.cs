@@ -42,6 +42,24 @@ namespace Tests
     {
     }
 
+    /// <summary>Its Retry waits for Gate, as a retry against a slow target would.</summary>
+    public class BlockingRetryAction : TriggerActionBase
+    {
+        public static readonly System.Threading.ManualResetEventSlim Gate = new System.Threading.ManualResetEventSlim();
+        public static int Waiting;
+
+        protected internal override void Start()
+        {
+        }
+
+        protected internal override bool Retry(System.IO.FileInfo[] fileInfoList)
+        {
+            System.Threading.Interlocked.Increment(ref Waiting);
+            Gate.Wait();
+            return false;
+        }
+    }
+
     public class TempCleaner : ICleanPluginTemp
     {
         public static int Runs;
