@@ -45,10 +45,7 @@ namespace CaoSQLExternalTriggerDispatcher
             {
                 foreach (var info in item.Value)
                 {
-                    // At the top level only null creates a branch here, so an empty string becomes
-                    // an empty leaf; below, empty strings become branches. The dictionary overload
-                    // treats both as branches at every level.
-                    if (info.Value != null)
+                    if (!string.IsNullOrEmpty(info.Value))
                     {
                         treeCollection.Add(info.Key, info.Value);
                     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
 using System.Xml.Linq;
@@ -122,6 +123,20 @@ namespace Tests
                 Assert.Equal("RecordingAction.Start:ByConfig", CallsOf("ByConfig")[1]);
                 Assert.Equal("OtherAction.Start:ByFullName", CallsOf("ByFullName")[1]);
                 Assert.Equal("RecordingAction.Start:ByAltName", CallsOf("ByAltName")[1]);
+            }
+        }
+
+        [Fact]
+        public void ASettingWithAnEmptyValueKeepsItsChildSettings()
+        {
+            using (var run = new HostRun(root => AddTrigger(root, "Grouped", "Tests.RecordingAction")))
+            {
+                var data = run.Project.CreateConfigData("Grouped", 1);
+                var group = new PluginConfigInfo { Key = "Group", Value = "" };
+                group.DataMap["Child"] = new List<PluginConfigInfo> { new PluginConfigInfo { Key = "Child", Value = "1" } };
+                data.DataMap["Group"] = new List<PluginConfigInfo> { group };
+                run.Dispatcher.DispatchTrigger(data);
+                Assert.Equal("1", RecordingAction.Instances.Last(x => x.TriggerId == "Grouped").TriggerConfig.GetFirst("Group")["Child"]);
             }
         }
 
