@@ -479,12 +479,9 @@ namespace CaoSQLExternalTriggerDispatcher
                 if (Running)
                 {
                     // The bag is keyed by TriggerId in a static dictionary, so every instance with
-                    // the same TriggerId shares one bag. The check and the add are two separate
-                    // steps, not one atomic operation.
-                    if (!m_dict.ContainsKey(TriggerId))
-                        m_dict[TriggerId] = new BagModel();
-                    
-                    return m_dict[TriggerId];
+                    // the same TriggerId shares one bag. GetOrAdd keeps the first bag stored when
+                    // two runs ask at once.
+                    return m_dict.GetOrAdd(TriggerId, id => new BagModel());
                 }
                 else
                     return null;
