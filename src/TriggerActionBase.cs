@@ -547,9 +547,7 @@ namespace CaoSQLExternalTriggerDispatcher
                 if (Utility.DataAccessInterface != null)
                 {
                     string log;
-                    // Unlike the other format overloads, this one calls string.Format whenever
-                    // args is non-null, even when args is empty.
-                    if (args != null)
+                    if (args != null && args.Length > 0)
                         log = CreateLogMessage(string.Format(format, args));
                     else
                         log = CreateLogMessage(format);
