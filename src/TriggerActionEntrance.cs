@@ -68,7 +68,7 @@ namespace CaoSQLExternalTriggerDispatcher
                                 if(asm != null)
                                 {
                                     var typeList = asm.GetTypes();
-                                    var query = typeList.Where(y => y.IsSubclassOf(typeof(TriggerActionBase))).ToList(); // TriggerActionBaseから派生しているか否か
+                                    var query = typeList.Where(y => y.IsSubclassOf(typeof(TriggerActionBase)) && !y.IsAbstract).ToList(); // TriggerActionBaseから派生しているか否か
                                     assemblyInfoModelList.AddRange(query.Select(z =>
                                     {
                                         // One instance is created per derived type only to read

@@ -8,7 +8,12 @@ namespace Tests
     /// the plug-in loads them as it loads any action DLL. The trigger settings "Throw" and
     /// "AutoRelease" steer them.
     /// </summary>
-    public class RecordingAction : TriggerActionBase
+    /// <summary>An abstract step between the base and the actions, which loading passes over.</summary>
+    public abstract class RecordingActionBase : TriggerActionBase
+    {
+    }
+
+    public class RecordingAction : RecordingActionBase
     {
         public static readonly ConcurrentQueue<string> Calls = new ConcurrentQueue<string>();
         public static readonly ConcurrentQueue<RecordingAction> Instances = new ConcurrentQueue<RecordingAction>();
