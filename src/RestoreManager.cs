@@ -1043,9 +1043,8 @@ namespace CaoSQLExternalTriggerDispatcher
                 long l = ftCreationTime.dwHighDateTime;
                 l = l << 32;
                 // The two 32-bit halves are combined into one 64-bit FILETIME tick count for
-                // ordering. The low part is a signed int, so a value with its top bit set adds a
-                // negative number.
-                this.CreateTime = l + ftCreationTime.dwLowDateTime;
+                // ordering. The struct holds the low part in a signed int, so it is read as uint.
+                this.CreateTime = l + (uint)ftCreationTime.dwLowDateTime;
             }
 
             public int CompareTo(MyFileInfo other)
