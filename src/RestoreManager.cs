@@ -627,14 +627,23 @@ namespace CaoSQLExternalTriggerDispatcher
         /// <exception cref="InvalidOperationException">既に初期化済みです。</exception>
         public void Initialize()
         {
-            // Initialize may be called only once for each instance; Dispose releases the manager.
+            // Initialize may succeed only once for each instance; Dispose releases the manager.
             if (_manager != null)
             {
                 throw new InvalidOperationException("Already initialized.");
             }
 
             _manager = CreateManager();
-            _manager.Initialize(_connectionString, _tableName, _columnList);
+            try
+            {
+                _manager.Initialize(_connectionString, _tableName, _columnList);
+            }
+            catch
+            {
+                // A failed Initialize releases the manager, so Initialize can be called again.
+                Release();
+                throw;
+            }
         }
 
         /// <summary>
