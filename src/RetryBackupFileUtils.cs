@@ -113,6 +113,7 @@ namespace CaoSQLExternalTriggerDispatcher {
               using (var sw = new StreamWriter(fs)) {
                 sw.Write(text);
                 // ファイルにこのときすぐ保存する
+                sw.Flush();
                 fs.Flush(true);
               }
             }
