@@ -141,7 +141,7 @@ namespace CaoSQLExternalTriggerDispatcher {
       lock (m_lockObj) {
         // バックアップディレクトリを取得
         DirectoryInfo dirInfo = GetBackupDirInfo(pluginConfigName, retryKey);
-        if (dirInfo == null) return null;
+        if (dirInfo == null || !dirInfo.Exists) return null;
 
         // 保存されていたファイル情報を一覧する。
         FileInfo[] fileInfos = dirInfo.GetFiles().
