@@ -210,11 +210,11 @@ namespace CaoSQLExternalTriggerDispatcher
                                 uint span;
                                 // The tick counter is uint milliseconds and wraps about every 49.7
                                 // days. Example: start 4294967290, end 5 gives
-                                // uint.MaxValue-start+end = 10; the true elapsed time is 11 ms.
+                                // uint.MaxValue-start+end+1 = 11 ms.
                                 if (end < start)
                                 {
                                     // 49日以上CAOコントローラが起動し、間にトリガ処理が発生している
-                                    span = uint.MaxValue - start + end;
+                                    span = uint.MaxValue - start + end + 1;
                                 }
                                 else
                                 {
@@ -242,7 +242,7 @@ namespace CaoSQLExternalTriggerDispatcher
                                 if (end < start)
                                 {
                                     // 49日以上CAOコントローラが起動し、間にトリガ処理が発生している
-                                    span = uint.MaxValue - start + end;
+                                    span = uint.MaxValue - start + end + 1;
                                 }
                                 else
                                 {
