@@ -113,16 +113,10 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
                 lock (_evSenderSyncRoot) {
                     if (_evSender != null) {
                         try {
+                            // Dispose joins the sender thread while _evSenderSyncRoot is held.
+                            // AddEvent callers block until the sender thread exits, so nothing can
+                            // be queued to a sender that is going away.
                             _evSender.Dispose();
-                        }
-                        catch (Exception e) {
-                            _access.WriteLog(LogLevel.Error, e.Message, System.Runtime.InteropServices.Marshal.GetHRForException(e));
-                        }
-                        try {
-                            // Join is done while _evSenderSyncRoot is held. AddEvent callers block
-                            // until the sender thread exits, so nothing can be queued to a sender
-                            // that is going away.
-                            _evSender._runningThread.Join();
                         }
                         catch (Exception e) {
                             _access.WriteLog(LogLevel.Error, e.Message, System.Runtime.InteropServices.Marshal.GetHRForException(e));
