@@ -54,7 +54,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
         /// Serves one TCP client. Its thread reads requests and writes responses on the same stream
         /// that its EventSender writes events to, so every write locks the stream.
         /// </summary>
-        internal class ServerSideExecutror
+        internal class ServerSideExecutor
         {
             private TcpClient _client;
             private IDataAccess _access;
@@ -63,7 +63,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
             internal Thread ProcThread { get; set; }
             private object _evSenderSyncRoot = new object();
 
-            public ServerSideExecutror(TcpClient client, IDataAccess access, LocalSocketServer server)
+            public ServerSideExecutor(TcpClient client, IDataAccess access, LocalSocketServer server)
             {
                 _client = client;
                 _access = access;
@@ -333,12 +333,12 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
                 }
 
                 // runningサーバー処理停止
-                List<ServerSideExecutror> runningList = null;
+                List<ServerSideExecutor> runningList = null;
                 // The list is copied because each executor's Run removes itself from
                 // _runningAccesserList in its finally. Iterating the live list while that happens
                 // would fail.
                 lock (_runningAccesserList) {
-                    runningList = new List<ServerSideExecutror>(_runningAccesserList);
+                    runningList = new List<ServerSideExecutor>(_runningAccesserList);
                 }
                 foreach (var serv in runningList) {
                     serv.Stop();
@@ -357,8 +357,8 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
             }
         }
 
-        private List<ServerSideExecutror> _eventAccesserList = new List<ServerSideExecutror>();
-        private List<ServerSideExecutror> _runningAccesserList = new List<ServerSideExecutror>();
+        private List<ServerSideExecutor> _eventAccesserList = new List<ServerSideExecutor>();
+        private List<ServerSideExecutor> _runningAccesserList = new List<ServerSideExecutor>();
 
         public void OnEvent(BaseModel msg)
         {
@@ -374,7 +374,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
             try {
                 while (_running) {
                     var client = _listener.AcceptTcpClient();
-                    var exec = new ServerSideExecutror(client, _access, this);
+                    var exec = new ServerSideExecutor(client, _access, this);
                     exec.ProcThread = new Thread(exec.Run);
                     // The executor is added before its thread starts. Its own removal in Run's
                     // finally therefore always comes after the add.

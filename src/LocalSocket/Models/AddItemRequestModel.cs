@@ -20,7 +20,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
         /// </summary>
         /// <param name="dataAccess"></param>
         /// <param name="server"></param>
-        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             dataAccess.AddItem(server.ApplicationName, ControllerName, Args);
             return new AckModel();

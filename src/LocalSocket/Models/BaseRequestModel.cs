@@ -18,6 +18,6 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
         /// <param name="dataAccess">データアクセス</param>
         /// <param name="server">サーバサイドの実行クラス</param>
         /// <returns>クライアント側へのレスポンス</returns>
-        internal abstract BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server);
+        internal abstract BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server);
     }
 }

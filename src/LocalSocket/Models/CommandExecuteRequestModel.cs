@@ -45,7 +45,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
             set;
         }
 
-        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             // Args pass through CaoUtility.ConvertDecimalToCy before execution; the reply is only
             // an acknowledgement.

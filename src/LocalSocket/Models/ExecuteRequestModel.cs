@@ -43,7 +43,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
         {
             return new ExecuteResponseModel();
         }
-        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             var res = CreateResponse();
             // Decimal arguments are converted to CY before the call, since CAO expects currency

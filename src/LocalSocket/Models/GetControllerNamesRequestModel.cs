@@ -31,7 +31,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
         /// <param name="dataAccess"></param>
         /// <param name="server"></param>
         /// <returns></returns>
-        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             // The result is scoped to the calling application's name.
             var controllerNames = dataAccess.GetControllerNames(server.ApplicationName);

@@ -30,7 +30,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
             ControllerName = (string)objData;
         }
 
-        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             // Item names are looked up under the server's application name.
             IList<string> itemNames = dataAccess.GetItemNames(server.ApplicationName, ControllerName);

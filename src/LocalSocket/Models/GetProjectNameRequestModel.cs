@@ -16,7 +16,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
         {
         }
         
-        internal override BaseResponseModel Execute(IDataAccess dataAccess , LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess , LocalSocketServer.ServerSideExecutor server)
         {
             // Building the reply requires a server-side executor that can supply the project name.
             var projName = server.GetProjectName();

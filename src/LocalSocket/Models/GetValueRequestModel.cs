@@ -67,7 +67,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
         /// <param name="dataAccess"></param>
         /// <param name="server"></param>
         /// <returns></returns>
-        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             // CreateResponse is virtual so that the Ex request returns an Ex response with the
             // multi-rank array serializer.

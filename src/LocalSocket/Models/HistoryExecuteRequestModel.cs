@@ -24,7 +24,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
             Command = (string)objData;
         }
 
-        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             object result = null;
             object resultArray = null;

@@ -10,7 +10,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
 
         #region implement methods
 
-        override internal BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        override internal BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             // The count is scoped to the application name that the server connection set for this
             // client.

@@ -18,7 +18,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
         /// </summary>
         /// <param name="dataAccess"></param>
         /// <param name="server"></param>
-        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             // Index is zero-based; what an index past the end gives depends on IDataAccess.
             return new HistoryGetTableNameResponseModel()

@@ -28,7 +28,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
         /// </summary>
         /// <param name="dataAccess"></param>
         /// <param name="server"></param>
-        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             // The response holds only a flag; errors from IDataAccess propagate to the caller.
             return new HistoryIsEnableResponseModel()

@@ -54,7 +54,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
             return new PutValueResponseModel();
         }
 
-        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             var response = CreateResponse();
 

@@ -17,7 +17,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
         {
         }
 
-        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             server.AddEvent();
             return new AckModel();

@@ -25,7 +25,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
             set;
         }
 
-        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             dataAccess.RemoveItem(server.ApplicationName,ControllerName, Index);
             return new AckModel();

@@ -21,7 +21,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
             this.Index = (int)objData;
         }
 
-        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             // The connection string is looked up by the connected application's name and the
             // requested index.

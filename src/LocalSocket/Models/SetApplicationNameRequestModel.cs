@@ -11,7 +11,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
 		/// </summary>
 		public string ApplicationName { get; set; }
 
-        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             server.ApplicationName = this.ApplicationName;
             var showpermitterName = "\"" + (this.ApplicationName ?? "") + "\"";

@@ -11,7 +11,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
         {
         }
 
-        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutror server)
+        internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             // The unregister request carries no body; the ack is sent back after the server's
             // event is removed.
