@@ -62,7 +62,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
     public int Timeout { get; private set; }
 
     //レスポンス受信時に通知するためのコントローラ
-    private Dictionary<int, ReponseController> _responseMap = new Dictionary<int, ReponseController>();
+    private Dictionary<int, ResponseController> _responseMap = new Dictionary<int, ResponseController>();
     private object _eventLocker = new object();
     /// <summary>
     /// コンストラクタ
@@ -122,7 +122,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
 
       BaseResponseModel ret = null;
 
-      using (ReponseController rc = new ReponseController())
+      using (ResponseController rc = new ResponseController())
       {
         lock (_responseMap)
         {
@@ -710,7 +710,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
           _msgThread = null;
 
           //待機中のリクエストに通知を送る。
-          foreach (KeyValuePair<int, ReponseController> item in _responseMap)
+          foreach (KeyValuePair<int, ResponseController> item in _responseMap)
           {
             item.Value.Event.Set();
           }
@@ -735,12 +735,12 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
     /// This class pairs the wait handle with the reply that the receive thread stores before it
     /// signals.
     /// </summary>
-    private class ReponseController : IDisposable
+    private class ResponseController : IDisposable
     {
       public ManualResetEvent Event { get; private set; }
       public BaseResponseModel Model { get; set; }
 
-      public ReponseController()
+      public ResponseController()
       {
         Event = new ManualResetEvent(false);
       }
@@ -755,7 +755,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
         GC.SuppressFinalize(this);
       }
 
-      ~ReponseController()
+      ~ResponseController()
       {
         if (Event != null)
         {
