@@ -800,15 +800,15 @@ namespace CaoSQLExternalTriggerDispatcher
                     // 1234: ファイルの数
                     //
                     string strippedName = Path.GetFileNameWithoutExtension(filename.FileName);
-                    int ptintOffset = strippedName.IndexOf('_');
+                    int separatorOffset = strippedName.IndexOf('_');
                     // A name that starts with '_' (offset 0) is skipped; a non-numeric count makes
                     // int.Parse throw out of this method.
-                    if (ptintOffset > 0)
+                    if (separatorOffset > 0)
                     {
                         resultEntries.Add(new BackupInfo()
                         {
-                            Id = strippedName.Substring(0, ptintOffset),
-                            Count = int.Parse(strippedName.Substring(ptintOffset + 1)),
+                            Id = strippedName.Substring(0, separatorOffset),
+                            Count = int.Parse(strippedName.Substring(separatorOffset + 1)),
                         });
                     }
                 }
@@ -830,10 +830,10 @@ namespace CaoSQLExternalTriggerDispatcher
                     }
 
                     string strippedName = Path.GetFileNameWithoutExtension(filename);
-                    int ptintOffset = strippedName.IndexOf('_');
-                    if (ptintOffset > 0)
+                    int separatorOffset = strippedName.IndexOf('_');
+                    if (separatorOffset > 0)
                     {
-                        string actionID = strippedName.Substring(0, ptintOffset);
+                        string actionID = strippedName.Substring(0, separatorOffset);
                         if (!dictionary.ContainsKey(actionID))
                         {
                             dictionary[actionID] = 0;
@@ -960,10 +960,10 @@ namespace CaoSQLExternalTriggerDispatcher
                     // Only the first matching .cnt file is read; any parse failure leaves the
                     // count at 0.
                     string strippedName = Path.GetFileNameWithoutExtension(findfileData.cFileName);
-                    int ptintOffset = strippedName.IndexOf('_');
-                    if (ptintOffset > 0)
+                    int separatorOffset = strippedName.IndexOf('_');
+                    if (separatorOffset > 0)
                     {
-                        count = int.Parse(strippedName.Substring(ptintOffset + 1));
+                        count = int.Parse(strippedName.Substring(separatorOffset + 1));
                     }
                 }
                 catch
