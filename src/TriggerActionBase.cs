@@ -1383,10 +1383,10 @@ namespace CaoSQLExternalTriggerDispatcher
         protected List<string> FormatForAll(object data, string format)
         {
             List<string> colFormatted = new List<string>();
-            List<object> secJuice = Utility.ObjectToObjectList(data);
-            if (!CommonUtils.IsListNullOrEmpty(secJuice))
+            List<object> dataList = Utility.ObjectToObjectList(data);
+            if (!CommonUtils.IsListNullOrEmpty(dataList))
             {
-                foreach (object col in secJuice)
+                foreach (object col in dataList)
                 {
                     // The format string is rebuilt for every element; null elements skip
                     // formatting and are added as null.
