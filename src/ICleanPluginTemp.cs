@@ -7,6 +7,6 @@ namespace CaoSQLExternalTriggerDispatcher
       /// <summary>
       /// Receives the parameters for clearing a plugin's temporary data.
       /// </summary>
-      void CleanPluginTemp(PluginTempCleanupParameter pluginTempClearnupParameter);
+      void CleanPluginTemp(PluginTempCleanupParameter pluginTempCleanupParameter);
     }
 }
