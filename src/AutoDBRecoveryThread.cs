@@ -222,7 +222,7 @@ namespace CaoSQLExternalTriggerDispatcher
                                     {
                                         // When backups cannot be listed, the ID is released so a
                                         // later tick can retry it.
-                                        Utility.ErrorLog(0x808901C9, string.Format("{0}:{1}\r\n{2}", "AutoDBRecoveryThread.Start", ex.Message, ex.ToString()));
+                                        Utility.ErrorLog((uint)TriggerErrorCode.AUTO_DB_RECOVERY_INIT, string.Format("{0}:{1}\r\n{2}", "AutoDBRecoveryThread.Start", ex.Message, ex.ToString()));
                                         mgr.Dispose();
                                         RemoveActionID(actionInfo.ActionID);
                                         continue;
@@ -293,7 +293,7 @@ namespace CaoSQLExternalTriggerDispatcher
                                         catch (Exception ex)
                                         {
                                             Utility.DebugLog("Failed:{0}", file);
-                                            Utility.ErrorLog(0x808901CA, string.Format("{0}:{1}\r\n{2}", "AutoDBRecoveryThread.Start", ex.Message, ex.ToString()));
+                                            Utility.ErrorLog((uint)TriggerErrorCode.AUTO_DB_RECOVERY, string.Format("{0}:{1}\r\n{2}", "AutoDBRecoveryThread.Start", ex.Message, ex.ToString()));
                                         }
                                         // Paces inserts after every file, whatever its outcome.
                                         Thread.Sleep(m_insertInterval);

@@ -348,7 +348,7 @@ namespace CaoSQLExternalTriggerDispatcher
                 }
                 catch (Exception ex)
                 {
-                    trigger.ErrorLog(0x808901C5u, ex);
+                    trigger.ErrorLog((uint)TriggerErrorCode.RETRY, ex);
                     return false;
                 }
             }
@@ -402,7 +402,7 @@ namespace CaoSQLExternalTriggerDispatcher
                     {
                         // A failing Stop is logged and the trigger is still removed, so the loop
                         // cannot spin on it.
-                        Utility.ErrorLog(0x808901C7u, ex);
+                        Utility.ErrorLog((uint)TriggerErrorCode.DELETE, ex);
                     }
                 });
 
@@ -432,7 +432,7 @@ namespace CaoSQLExternalTriggerDispatcher
             }
             catch (Exception ex)
             {
-                Utility.ErrorLog(0x808901C7u, ex);
+                Utility.ErrorLog((uint)TriggerErrorCode.DELETE, ex);
             }
 
             lock (m_lock)
@@ -461,7 +461,7 @@ namespace CaoSQLExternalTriggerDispatcher
                 }
                 catch (Exception ex)
                 {
-                    Utility.ErrorLog(0x808901C8u, ex);
+                    Utility.ErrorLog((uint)TriggerErrorCode.LAST, ex);
                 }
             });
             m_lastActionDict.Clear();
@@ -484,7 +484,7 @@ namespace CaoSQLExternalTriggerDispatcher
                 }
                 catch (Exception ex)
                 {
-                    Utility.ErrorLog(0x808901CBu, ex);
+                    Utility.ErrorLog((uint)TriggerErrorCode.RESET, ex);
                 }
             });
             TriggerActionBase.RemoveBag(triggerId);
