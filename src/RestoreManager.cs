@@ -879,7 +879,6 @@ namespace CaoSQLExternalTriggerDispatcher
 								findxInfoLevels, out findfileData,
 								FINDEX_SEARCH_OPS.FindExSearchNameMatch, IntPtr.Zero, additionalFlag);
 
-            int error = Marshal.GetLastWin32Error();
             // An invalid handle (-1) means nothing matched or the search failed; the list is then
             // empty.
             if (findresult.ToInt32() != -1)
@@ -951,7 +950,6 @@ namespace CaoSQLExternalTriggerDispatcher
 						findxInfoLevels, out findfileData,
 						FINDEX_SEARCH_OPS.FindExSearchNameMatch, IntPtr.Zero, additionalFlag);
 
-            int error = Marshal.GetLastWin32Error();
             int count = 0;
             if (findresult.ToInt32() != -1)
             {
@@ -1000,8 +998,6 @@ namespace CaoSQLExternalTriggerDispatcher
                     findxInfoLevels, out findfileData,
                     FINDEX_SEARCH_OPS.FindExSearchNameMatch, IntPtr.Zero, additionalFlag);
 
-                int error = Marshal.GetLastWin32Error();
-
                 if (findresult.ToInt32() != -1)
                 {
                     FindClose(findresult);
@@ -1025,8 +1021,6 @@ namespace CaoSQLExternalTriggerDispatcher
                 IntPtr findresult = FindFirstFileEx(Path.Combine(_backupDir, "*.bak"),
 					findxInfoLevels, out findfileData,
 					FINDEX_SEARCH_OPS.FindExSearchNameMatch, IntPtr.Zero, additionalFlag);
-
-                int error = Marshal.GetLastWin32Error();
 
                 if (findresult.ToInt32() != -1)
                 {
@@ -1076,7 +1070,6 @@ namespace CaoSQLExternalTriggerDispatcher
 					findxInfoLevels, out findfileData,
 					FINDEX_SEARCH_OPS.FindExSearchNameMatch, IntPtr.Zero, additionalFlag);
 
-            int error = Marshal.GetLastWin32Error();
             if (findresult.ToInt32() != -1)
             {
                 do
