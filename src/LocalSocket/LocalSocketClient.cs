@@ -555,9 +555,6 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
           if (ret is ConnectionErrorModel)
             throw new DataTransfarException(((ErrorModel)ret).ErrorMsg);
 
-          Action callback = null;
-          Action callback2 = null;
-          Action callback3 = null;
           if (ret is KeepAliveModel)
           {
             //keepAlive
@@ -567,37 +564,31 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
           {
             // Each notification is dispatched on its own task so that slow handlers do not stall
             // reading. Handler order across notifications is therefore not guaranteed.
-            if (callback == null)
-              callback = new Action(() =>
+            Task t = new Task(() =>
               {
                 if (OnMessageImpl != null)
                   OnMessageImpl(this, new OnMessageEventArgs((CaoSQLMessageEventModel)ret));
               });
-            Task t = new Task(callback);
             t.Start();
           }
           else if (ret is ChangeItemEventModel)
           {
             //change CaoValue
-            if (callback2 == null)
-              callback2 = new Action(() =>
+            Task t = new Task(() =>
               {
                 if (OnChangeItemImpl != null)
                   OnChangeItemImpl(this, new OnChangeItemEventArgs((ChangeItemEventModel)ret));
               });
-            Task t = new Task(callback2);
             t.Start();
           }
           else if (ret is ChangeStateEventModel)
           {
             //change controller state
-            if (callback3 == null)
-              callback3 = new Action(() =>
+            Task t = new Task(() =>
               {
                 if (OnChangeStateImpl != null)
                   OnChangeStateImpl(this, new OnChangeStateEventArgs((ChangeStateEventModel)ret));
               });
-            Task t = new Task(callback3);
             t.Start();
           }
           else if (ret is ConnectionErrorModel)
