@@ -163,7 +163,7 @@ namespace CaoSQLExternalTriggerDispatcher
                 return;
 
             var keys = RetryBackupFileUtils.GetRetryBackupKeysWithLock(backupDir);
-            bool fulled = false;
+            bool queueFull = false;
 
             if (!CommonUtils.IsListNullOrEmpty(keys))
             {
@@ -177,7 +177,7 @@ namespace CaoSQLExternalTriggerDispatcher
                     }
                     else
                     {
-                        fulled = true;
+                        queueFull = true;
                         // Keys beyond the queue limit were already locked by the lookup, so they
                         // are released here for a later pass. With a limit of 0, every key is
                         // released.
@@ -186,7 +186,7 @@ namespace CaoSQLExternalTriggerDispatcher
                 }
             }
 
-            if (fulled)
+            if (queueFull)
             {
                 Utility.DebugLog("Retry action queue full!");
             }
