@@ -14,13 +14,13 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
         internal override BaseResponseModel Execute(IDataAccess dataAccess, LocalSocketServer.ServerSideExecutor server)
         {
             server.ApplicationName = this.ApplicationName;
-            var showpermitterName = "\"" + (this.ApplicationName ?? "") + "\"";
+            var shownPermission = "\"" + (this.ApplicationName ?? "") + "\"";
             if ((this.ApplicationName ?? "").ToUpper() == "_1NTERN@L_@PPL1C@T10N")
             {
-                showpermitterName = "privileged application";
+                shownPermission = "privileged application";
             }
 
-            dataAccess.WriteLog(LogLevel.Debug, string.Format("[LocalSocketServer][{0}] : Application permission has been changed to {1}.", server.RemotePort, showpermitterName), 0);
+            dataAccess.WriteLog(LogLevel.Debug, string.Format("[LocalSocketServer][{0}] : Application permission has been changed to {1}.", server.RemotePort, shownPermission), 0);
             return new AckModel();
         }
 
