@@ -200,17 +200,17 @@ namespace CaoSQLExternalTriggerDispatcher
         {
             if (DataAccess != null)
             {
-                List<PutValueRequest> models2 = new List<PutValueRequest>();
+                List<PutValueRequest> convertedModels = new List<PutValueRequest>();
                 foreach (PutValueRequest model in models)
                 {
                     // Each request is copied with its Value run through ConvertDecimalToCy before
                     // it reaches DataAccess, so a decimal is sent in the converted form; the
                     // caller's request objects are never modified.
-                    models2.Add(new PutValueRequest(model.ControllerName, model.ItemName, model.PropertyName, ORiN2.ManagedCAO.CaoUtility.ConvertDecimalToCy(model.Value),model.IsDelay,model.DelayTime));
+                    convertedModels.Add(new PutValueRequest(model.ControllerName, model.ItemName, model.PropertyName, ORiN2.ManagedCAO.CaoUtility.ConvertDecimalToCy(model.Value),model.IsDelay,model.DelayTime));
                 }
                 // Returns null only when DataAccess is absent; otherwise the result is whatever
                 // PutValue yields, copied into a new list.
-                return DataAccess.PutValue(models2).ToList();
+                return DataAccess.PutValue(convertedModels).ToList();
             }
             else return null;
         }
