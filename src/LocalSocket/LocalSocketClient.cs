@@ -388,8 +388,8 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
     /// <param name="model"></param>
     public void AddItem(string controllerName, AddItemModel model)
     {
-      AddItemRequestModel model2 = new AddItemRequestModel() { ControllerName = controllerName, Args = model.GetParameter()};
-      Send<AddItemRequestModel, AckModel>(model2);
+      AddItemRequestModel request = new AddItemRequestModel() { ControllerName = controllerName, Args = model.GetParameter()};
+      Send<AddItemRequestModel, AckModel>(request);
     }
 
     private void RemoveItemImpl(string controllerName, object index)
