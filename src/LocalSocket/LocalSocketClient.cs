@@ -651,7 +651,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket
     }
     #endregion
 
-    #region publicMethos
+    #region publicMethods
     /// <summary>
     /// インスタンスを破棄します。
     /// GCに回収される前に明示的に破棄したい場合に写像します。
