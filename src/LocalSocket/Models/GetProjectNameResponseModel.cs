@@ -3,7 +3,7 @@ namespace CaoSQLExternalTriggerDispatcher.LocalSocket.Models
     /// <summary>
     /// プロジェクト名取得レスポンスモデルクラス
     /// </summary>
-    [CaoSQLExternalTriggerDispatcher.LocalSocket.Models.CommandIDAttribute(CaoSQLExternalTriggerDispatcher.LocalSocket.Models.CommandID.GetProjectNameResponse)]
+    [CommandIDAttribute(CommandID.GetProjectNameResponse)]
     class GetProjectNameResponseModel : BaseResponseModel
     {
         public GetProjectNameResponseModel()
